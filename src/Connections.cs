@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Management;
@@ -14,10 +15,11 @@ namespace MelreLia
     {
         static Logger l = new Logger{LogFilePath = "log.txt"};
         /// <summary>
-        /// Every step loops over or joins this array, so adding a camera here changes the ping
-        /// target count and the number of per-camera transfers required for success.
+        /// Every step loops over or joins this array, so adding a camera to CameraAddresses in
+        /// App.config changes the ping target count and the number of per-camera transfers
+        /// required for success.
         /// </summary>
-        static string[] ipAddresses = {"10.0.0.190", "10.0.0.191"};
+        static string[] ipAddresses = ConfigurationManager.AppSettings["CameraAddresses"].Split(',');
 
         /// <summary>
         /// Shared state between the ordered steps: step 1 sets ethernetSet, step 2 reads it and

@@ -298,7 +298,7 @@ namespace MelreLia
                 l.LogLine("simway game files copied");
 
                 // Removes a six-digit suffix: "LMonitor_123456.exe" becomes "LMonitor.exe". Names
-                // without the suffix come back unchanged and are copied onto themselves.
+                // without the suffix come back unchanged and are left as they are.
                 Regex reg = new Regex(@"(\w+)_\d{6}\.(exe|dll)");
 
                 foreach (string file in files)
@@ -310,6 +310,7 @@ namespace MelreLia
 
                         string fileName = Path.GetFileName(curFile);
                         string newName = reg.Replace(fileName, @"$1.$2");
+                        if (newName == fileName) continue;
 
                         // Deleting the old target first clears any earlier unsuffixed copy before
                         // the overwrite.
@@ -558,7 +559,7 @@ namespace MelreLia
                 // is copied back into the cal folder.
                 string[] files = Directory.GetFiles(calPreserveFolder);
 
-                if(calPreserveFolder.Length > 0)
+                if(files.Length > 0)
                 {
                     l.LogLine("Files found in preserve folder");
                     l.LogLine("Copying cal files back");

@@ -224,7 +224,7 @@ namespace MelreLia
                           .OrderBy(m => Guid.NewGuid());
 
             var sorted = prioritizedMethods.Concat(methods).ToArray();
-            int size = sorted.Length;
+            int size = sorted.Count(m => m.ReturnType == typeof(bool));
             int count = 0;
             foreach (var method in sorted)
             {
@@ -248,8 +248,7 @@ namespace MelreLia
                     l.LogLine(l.sep);
 
                     count++;
-                    // The bar counts every method in the type, including ones skipped for a
-                    // non-bool return, so it may never reach 100%.
+                    // The bar counts only the methods that run, so it reaches 100% after the last.
                     DisplayProgressBar(count, size);
                     Thread.Sleep(500);
 

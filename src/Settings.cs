@@ -83,6 +83,7 @@ namespace MelreLia
 
             // Paths are built from the current directory, so the tool must be started from the
             // folder holding BaselineFiles.
+            bool rt = false;
             if (Directory.Exists(basePath) && File.Exists(regFile))
             {
                 l.LogLine("Directory and file exist. Proceeding with registry import.");
@@ -99,6 +100,7 @@ namespace MelreLia
                     process.StartInfo = startInfo;
                     process.Start();               // Start the process
                     process.WaitForExit();          // Wait for the process to exit        
+                    rt = process.ExitCode == 0;
                 }
             }
             else
@@ -106,9 +108,8 @@ namespace MelreLia
                 l.LogLine("ERROR: " + basePath + " or " + regFile + " do not exist");
             }
 
-            // Always returns false, even after a successful import; REG's exit code is never
-            // checked. This method has no Order attribute.
-            return false;
+            // Succeeds only when REG exited with 0. This method has no Order attribute.
+            return rt;
         }
 
         [Order(4)]
