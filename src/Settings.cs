@@ -81,9 +81,9 @@ namespace MelreLia
             l.LogLine("Base Registry Path: " + basePath);
             l.LogLine("Putty Registry File Path: " + regFile);
 
+            bool rt = false;
             // Paths are built from the current directory, so the tool must be started from the
             // folder holding BaselineFiles.
-            bool rt = false;
             if (Directory.Exists(basePath) && File.Exists(regFile))
             {
                 l.LogLine("Directory and file exist. Proceeding with registry import.");
