@@ -118,41 +118,38 @@ namespace MelreLia
         {
             using (var run = new RunFolder())
             {
-                var console = new StringWriter();
-                TextWriter previous = Console.Out;
-                Console.SetOut(console);
-                try
-                {
-                    RunFolder.Call(typeof(Installer), "InvokeMethods", typeof(Steps), new Logger { LogFilePath = "log.txt" });
-                }
-                finally
-                {
-                    Console.SetOut(previous);
-                }
+                string console = CaptureConsole(() =>
+                    RunFolder.Call(typeof(Installer), "InvokeMethods", typeof(Steps), new Logger { LogFilePath = "log.txt" }));
 
                 string thrown = new TargetInvocationException(null).Message;
                 Assert.Equal(new[] { "First|" + thrown + "|CHECK", "Second|CHECK", "Unordered|SUCCESS", "" },
                     run.Blocks.Select(b => string.Join("|", b)));
                 Assert.Equal(0, Steps.notAStepRuns);
-                Assert.EndsWith("] 100%", console.ToString());
+                Assert.EndsWith("] 100%", console);
             }
         }
 
         [Fact]
         public void DisplayProgressBar_draws_the_share_done()
         {
+            Assert.Equal("\r[" + new string('#', 30) + new string(' ', 20) + "] 60%",
+                CaptureConsole(() => RunFolder.Call(typeof(Installer), "DisplayProgressBar", 15, 25)));
+        }
+
+        static string CaptureConsole(Action action)
+        {
             var console = new StringWriter();
             TextWriter previous = Console.Out;
             Console.SetOut(console);
             try
             {
-                RunFolder.Call(typeof(Installer), "DisplayProgressBar", 15, 25);
+                action();
             }
             finally
             {
                 Console.SetOut(previous);
             }
-            Assert.Equal("\r[" + new string('#', 30) + new string(' ', 20) + "] 60%", console.ToString());
+            return console.ToString();
         }
     }
 }
