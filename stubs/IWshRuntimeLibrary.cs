@@ -1,7 +1,6 @@
 // Stand-in for the Windows Script Host object model (the COM library IWshRuntimeLibrary), which
 // does not exist off Windows. A shortcut is saved as a plain text file at the path given to
 // CreateShortcut, holding its target, arguments and working folder, one a line.
-using System;
 using System.IO;
 
 namespace IWshRuntimeLibrary

@@ -45,19 +45,19 @@ namespace System.Management
             this.owner = owner;
         }
 
-        public PropertyData this[string propertyName] => new PropertyData(propertyName, owner[propertyName]);
+        public PropertyData this[string propertyName]
+        {
+            get
+            {
+                // Like WMI, throws ManagementException for a property the object lacks.
+                _ = owner[propertyName];
+                return new PropertyData();
+            }
+        }
     }
 
     public class PropertyData
     {
-        internal PropertyData(string name, object value)
-        {
-            Name = name;
-            Value = value;
-        }
-
-        public string Name { get; }
-        public object Value { get; }
     }
 
     public class ManagementObject : ManagementBaseObject
