@@ -6,6 +6,7 @@ using System.Management;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 
 using NetworkInterface = System.Net.NetworkInformation.NetworkInterface;
 
@@ -116,7 +117,9 @@ namespace MelreLia
                                             ManagementBaseObject newIP = networkConfiguration.GetMethodParameters("EnableStatic");
                                             newIP["IPAddress"] = new string[] { "10.0.0.99" };
                                             newIP["SubnetMask"] = new string[] { "255.255.255.0" };
-                                            networkConfiguration.InvokeMethod("EnableStatic", newIP, null);
+                                            ManagementBaseObject result = networkConfiguration.InvokeMethod("EnableStatic", newIP, null);
+                                            // EnableStatic returns 0, or 1 when a reboot is needed; any other code is a failure.
+                                            if ((uint)result["ReturnValue"] > 1) throw new ManagementException("EnableStatic returned " + result["ReturnValue"]);
 
                                             l.LogLine("IP Address set to 10.0.0.99 with Subnet Mask 255.255.255.0");
                                             ethernetSet = true;
@@ -158,19 +161,20 @@ namespace MelreLia
             }
             int successfulPingCount = 0;
             int timeoutMilliseconds = 4000;
-            Ping pingSender = new Ping();
-            foreach (string ipAddress in ipAddresses){
-                // One Ping instance is reused sequentially; each camera gets a single echo request
-                // with a 4 second timeout, so a full failure takes about 8 seconds.
-                PingReply reply = pingSender.Send(ipAddress, timeoutMilliseconds);
+            using (Ping pingSender = new Ping()){
+                foreach (string ipAddress in ipAddresses){
+                    // One Ping instance is reused sequentially; each camera gets a single echo request
+                    // with a 4 second timeout, so a full failure takes about 8 seconds.
+                    PingReply reply = pingSender.Send(ipAddress, timeoutMilliseconds);
 
-                if (reply.Status == IPStatus.Success){
-                    l.LogLine($"Ping to {ipAddress} successful.");
-                    l.LogLine($"Roundtrip time: {reply.RoundtripTime} ms");
-                    successfulPingCount++;
-                }
-                else{
-                    l.LogLine($"Ping to {ipAddress} failed.");
+                    if (reply.Status == IPStatus.Success){
+                        l.LogLine($"Ping to {ipAddress} successful.");
+                        l.LogLine($"Roundtrip time: {reply.RoundtripTime} ms");
+                        successfulPingCount++;
+                    }
+                    else{
+                        l.LogLine($"Ping to {ipAddress} failed.");
+                    }
                 }
             }
             // Success needs every camera to answer; with two cameras, one reply out of two still
@@ -219,13 +223,15 @@ namespace MelreLia
                 l.LogLine($"{command} {arguments}");
                 // Start the process
                 process.Start();
+                Task<string> errorRead = process.StandardError.ReadToEndAsync();
 
                 // Capture the command output (optional)
                 using (StreamReader outputReader = process.StandardOutput)
                 {
-                    // Standard output is read to the end before standard error, and both before
-                    // WaitForExit, so the method blocks until the script closes its output. The 10
-                    // second wait only bounds the time after the streams are closed.
+                    // Standard error is read on another thread meanwhile, so neither pipe can fill
+                    // and stall the script; both are read before WaitForExit, so the method blocks
+                    // until the script closes its output. The 10 second wait only bounds the time
+                    // after the streams are closed.
                     string output = outputReader.ReadToEnd();
                     l.LogLine("Output Messages:");
                     l.LogLine(output);
@@ -234,7 +240,7 @@ namespace MelreLia
                 // Capture the error messages (optional)
                 using (StreamReader errorReader = process.StandardError)
                 {
-                    string errorMessage = errorReader.ReadToEnd();
+                    string errorMessage = errorRead.Result;
                     l.LogLine("Error Messages:");
                     l.LogLine(errorMessage);
                 }
@@ -245,11 +251,13 @@ namespace MelreLia
                     l.LogLine("Process timed out.");
                     // Terminate the process forcefully if needed
                     process.Kill();
+                    process.WaitForExit();
                 }else{
                     l.LogLine("Process completed.");
                 }
                 // Check the exit code of the process
                 bool wasSuccessful = process.ExitCode == 0;
+                process.Dispose();
                 l.LogLine("command " + (wasSuccessful? "succeeded": "failed"));
                 return wasSuccessful;
                 
@@ -297,6 +305,7 @@ namespace MelreLia
                     l.LogLine($"{command} {arguments}");
                     // Start the process
                     process.Start();
+                    Task<string> errorRead = process.StandardError.ReadToEndAsync();
 
                     // Capture the command output (optional)
                     using (StreamReader outputReader = process.StandardOutput)
@@ -309,7 +318,7 @@ namespace MelreLia
                     // Capture the error messages (optional)
                     using (StreamReader errorReader = process.StandardError)
                     {
-                        string errorMessage = errorReader.ReadToEnd();
+                        string errorMessage = errorRead.Result;
                         l.LogLine("Error Messages:");
                         l.LogLine(errorMessage);
                     }
@@ -320,11 +329,13 @@ namespace MelreLia
                         l.LogLine("Process timed out.");
                         // Terminate the process forcefully if needed
                         process.Kill();
+                        process.WaitForExit();
                     }else{
                         l.LogLine("Process completed.");
                     }
                     // Check the exit code of the process
                     bool wasSuccessful = process.ExitCode == 0;
+                    process.Dispose();
                     l.LogLine("command " + (wasSuccessful? "succeeded": "failed"));
                     camProcTransferCount += (wasSuccessful? 1: 0);
                 }
@@ -376,6 +387,7 @@ namespace MelreLia
 
                     // Start the process
                     process.Start();
+                    Task<string> errorRead = process.StandardError.ReadToEndAsync();
 
                     // Capture the command output (optional)
                     using (StreamReader outputReader = process.StandardOutput)
@@ -388,7 +400,7 @@ namespace MelreLia
                     // Capture the error messages (optional)
                     using (StreamReader errorReader = process.StandardError)
                     {
-                        string errorMessage = errorReader.ReadToEnd();
+                        string errorMessage = errorRead.Result;
                         l.LogLine("Error Messages:");
                         l.LogLine(errorMessage);
                     }
@@ -399,11 +411,13 @@ namespace MelreLia
                         l.LogLine("Process timed out.");
                         // Terminate the process forcefully if needed
                         process.Kill();
+                        process.WaitForExit();
                     }else{
                         l.LogLine("Process completed.");
                     }
                     // Check the exit code of the process
                     bool wasSuccessful = process.ExitCode == 0;
+                    process.Dispose();
                     l.LogLine("command " + (wasSuccessful? "succeeded": "failed"));
                     updateFilesTransferCount += (wasSuccessful? 1: 0);
                 }
@@ -454,6 +468,7 @@ namespace MelreLia
                     l.LogLine($"{command} {arguments}");
                     // Start the process
                     process.Start();
+                    Task<string> errorRead = process.StandardError.ReadToEndAsync();
 
                     // Capture the command output (optional)
                     using (StreamReader outputReader = process.StandardOutput)
@@ -466,7 +481,7 @@ namespace MelreLia
                     // Capture the error messages (optional)
                     using (StreamReader errorReader = process.StandardError)
                     {
-                        string errorMessage = errorReader.ReadToEnd();
+                        string errorMessage = errorRead.Result;
                         l.LogLine("Error Messages:");
                         l.LogLine(errorMessage);
                     }
@@ -477,11 +492,13 @@ namespace MelreLia
                         l.LogLine("Process timed out.");
                         // Terminate the process forcefully if needed
                         process.Kill();
+                        process.WaitForExit();
                     }else{
                         l.LogLine("Process completed.");
                     }
                     // Check the exit code of the process
                     bool wasSuccessful = process.ExitCode == 0;
+                    process.Dispose();
                     l.LogLine("command " + (wasSuccessful? "succeeded": "failed"));
                     configTransferCount += (wasSuccessful? 1: 0);
                 }
@@ -541,6 +558,7 @@ namespace MelreLia
                 l.LogLine($"{command} {arguments}");
                 // Start the process
                 process.Start();
+                Task<string> errorRead = process.StandardError.ReadToEndAsync();
 
                 // Capture the command output (optional)
                 using (StreamReader outputReader = process.StandardOutput)
@@ -553,7 +571,7 @@ namespace MelreLia
                 // Capture the error messages (optional)
                 using (StreamReader errorReader = process.StandardError)
                 {
-                    string errorMessage = errorReader.ReadToEnd();
+                    string errorMessage = errorRead.Result;
                     l.LogLine("Error Messages:");
                     l.LogLine(errorMessage);
                 }
@@ -564,11 +582,13 @@ namespace MelreLia
                     l.LogLine("Process timed out.");
                     // Terminate the process forcefully if needed
                     process.Kill();
+                    process.WaitForExit();
                 }else{
                     l.LogLine("Process completed.");
                 }
                 // Check the exit code of the process
                 bool wasSuccessful = process.ExitCode == 0;
+                process.Dispose();
                 l.LogLine("command " + (wasSuccessful? "succeeded": "failed"));
                 return wasSuccessful;
                 

@@ -165,6 +165,7 @@ namespace MelreLia
             MethodInfo methodPing = typeof(Connections).GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
                        .Where(x => x.Name == "PingCameras")
                        .FirstOrDefault();
+            bool res = false;
             if (methodPing == null)
             {
                 status_logger.LogLine("Ping Cameras Not Found");
@@ -173,9 +174,8 @@ namespace MelreLia
             {
                 status_logger.LogLine("Ping Cameras Found");
                 int count = 0;
-                bool res = false;
                 // Stops at the first successful ping or after 10 attempts. "Back online" is
-                // printed either way, even if no ping ever succeeded.
+                // printed only if a ping succeeded.
                 do
                 {
                     res = (bool)methodPing.Invoke(null, null);
@@ -189,7 +189,7 @@ namespace MelreLia
             }
 
             installer_logger.WriteLine("");
-            installer_logger.WriteLine(CONFIGURATION_NAME + " is back online");
+            installer_logger.WriteLine(CONFIGURATION_NAME + (res ? " is back online" : " is not back online"));
 
             installer_logger.WriteLine(installer_logger.sep);
             installer_logger.WriteLine(main_action + " finished");

@@ -13,6 +13,7 @@ namespace MelreLia
         public static void CopyFilesRecursively(string sourcePath, string targetPath)
         {
             //Now Create all of the directories
+            Directory.CreateDirectory(targetPath);
             foreach (string dirPath in Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories))
             {
                 Directory.CreateDirectory(dirPath.Replace(sourcePath, targetPath));

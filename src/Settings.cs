@@ -152,6 +152,7 @@ namespace MelreLia
 
                 l.LogLine("NetworkThrottlingIndex:" + netThrottlingIndex.ToString());
                 l.LogLine("SystemResponsiveness:" + systemResponsiveness.ToString());
+                currentMultimediaSystemProfile.Close();
 
                 // Success needs both values exactly as written: NetworkThrottlingIndex -1 and
                 // SystemResponsiveness 100.
@@ -214,15 +215,17 @@ namespace MelreLia
                 {
                     l.LogLine("Process timed out.");
                     p.Kill(); // Optional
+                    p.WaitForExit();
                 }
                 else
                 {
                     l.LogLine("Process completed.");
                 }
 
-                // ExitCode is read even after Kill; a killed process reports a non-zero code, so a
-                // timeout counts as failure.
+                // ExitCode is read once a killed process has exited; it reports a non-zero code, so
+                // a timeout counts as failure.
                 rt = p.ExitCode == 0;
+                p.Dispose();
                 l.LogLine("command " + (rt ? "succeeded" : "failed"));
             }
             else
@@ -281,6 +284,7 @@ namespace MelreLia
                     {
                         l.LogLine("Process timed out.");
                         p.Kill(); // Optional
+                        p.WaitForExit();
                     }
                     else
                     {
@@ -288,6 +292,7 @@ namespace MelreLia
                     }
 
                     bool succeeded = p.ExitCode == 0;
+                    p.Dispose();
                     l.LogLine("command " + (succeeded ? "succeeded" : "failed"));
                     rt = rt && succeeded;
                 }
@@ -422,6 +427,7 @@ namespace MelreLia
                 {
                     l.LogLine("Process timed out.");
                     p.Kill(); // Optional
+                    p.WaitForExit();
                 }
                 else
                 {
@@ -429,6 +435,7 @@ namespace MelreLia
                 }
 
                 bool rt = (p.ExitCode == 0);
+                p.Dispose();
                 l.LogLine("command " + (rt ? "succeeded" : "failed"));
                 return rt;
             }

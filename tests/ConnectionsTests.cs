@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MelreLia
@@ -34,7 +36,7 @@ namespace MelreLia
         }
 
         [Fact]
-        public void PowerShell_steps_hand_each_script_the_cameras_and_folders()
+        public async Task PowerShell_steps_hand_each_script_the_cameras_and_folders()
         {
             string[] steps = { "AutomatePutTTYConnection", "SendCamProc", "SendUpdateFiles", "SendConfig", "SendOverlays" };
             using (var run = new RunFolder("camera's run"))
@@ -46,9 +48,14 @@ namespace MelreLia
                 {
                     run.Make("BaselineFiles/" + script + ".ps1", "param($CamStr, $CamArrayStr, $SourcePath, $SourceFile, $IpLast)\n"
                         + "Add-Content -LiteralPath (Join-Path $PSScriptRoot 'calls.txt') -Value \"" + script + "|$CamStr|$CamArrayStr|$SourcePath|$IpLast\"\n"
-                        + "if ($CamStr -eq '127.0.0.2' -and (Test-Path (Join-Path $PSScriptRoot 'fail'))) { exit 1 }\n");
+                        + "if ($CamStr -eq '127.0.0.2' -and (Test-Path (Join-Path $PSScriptRoot 'fail'))) { exit 1 }\n"
+                        + "[Console]::Error.Write('e' * 100000)\n");
                 }
-                Assert.All(steps, step => Assert.True((bool)RunFolder.Call(typeof(Connections), step)));
+                // Each script writes more to standard error than a pipe holds while its standard output is still open.
+                Task transfers = Task.Run(() => Assert.All(steps, step => Assert.True((bool)RunFolder.Call(typeof(Connections), step))));
+                Assert.Same(transfers, await Task.WhenAny(transfers, Task.Delay(120000)));
+                await transfers;
+                Assert.Contains("Error Messages:" + Environment.NewLine + new string('e', 100000), run.Log);
                 string camProc = Directories.GetCamProcFolder(), updated = Directories.GetUpdatedFilesFolder(), configs = Directories.GetConfigFolder();
                 Assert.Equal(new[]
                 {
@@ -61,6 +68,21 @@ namespace MelreLia
 
                 run.Make("BaselineFiles/fail");
                 Assert.All(steps.Skip(1).Take(3), step => Assert.False((bool)RunFolder.Call(typeof(Connections), step)));
+
+                // A PowerShell run that closes its output and outlives the 10 second wait is killed, and the step fails.
+                string slow = run.Make("slow/PowerShell.exe", "#!/bin/sh\nexec sleep 60 >&- 2>&-\n");
+                RunFolder.MakeExecutable(slow);
+                string path = Environment.GetEnvironmentVariable("PATH");
+                Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(slow) + ":" + path);
+                try
+                {
+                    Assert.False((bool)RunFolder.Call(typeof(Connections), steps[0]));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", path);
+                }
+                Assert.Contains("Process timed out.", run.Log);
             }
         }
     }

@@ -25,6 +25,9 @@ namespace MelreLia
                 Assert.Equal(stamp, File.GetLastWriteTime("target/sub/b.txt"));
                 Assert.True(File.Exists("target/extra.txt"));
 
+                Manager.CopyFilesRecursively(Path.Combine(run.Path, "source/sub"), Path.Combine(run.Path, "new"));
+                Assert.Equal("b", File.ReadAllText("new/b.txt"));
+
                 run.Make("source/c.txt", "old");
                 Manager.CopyAndRenameFile(a, "c.txt");
                 Assert.Equal("new", File.ReadAllText("source/c.txt"));
