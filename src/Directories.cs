@@ -14,7 +14,7 @@ namespace MelreLia
     class Directories
     {
         /// <summary>
-        /// Writes to the same log.txt that Main's status logger appends to, so step output lands in
+        /// Writes to the same log.txt that Main's log_logger appends to, so step output lands in
         /// one file in run order.
         /// </summary>
         private static Logger l = new Logger() { LogFilePath = "log.txt" };

@@ -84,69 +84,67 @@ namespace MelreLia
                 l.LogLine("error on unzip");
             }
 
-            return Directory.Exists("BaselineFiles");
+            return Directory.Exists(dirname);
         }
        
         static void Main(string[] args)
         {
             //Create all the loggers par instances
             string status_file_src = "status.txt";
-            // status_logger writes to log.txt and installer_logger writes to status.txt; the
-            // variable names are swapped relative to the files they write.
             string log_file_src = "log.txt";
-            Logger installer_logger = new Logger() { LogFilePath = status_file_src };
-            Logger status_logger = new Logger() { LogFilePath = log_file_src };
+            Logger status_logger = new Logger() { LogFilePath = status_file_src };
+            Logger log_logger = new Logger() { LogFilePath = log_file_src };
 
             DateTime time = DateTime.Now;
-            status_logger.LogLine(status_logger.sep);
-            status_logger.LogLine(time.ToString("g"));
-            status_logger.LogLine(status_logger.sep);
+            log_logger.LogLine(log_logger.sep);
+            log_logger.LogLine(time.ToString("g"));
+            log_logger.LogLine(log_logger.sep);
 
             //print if user is admin or not
             bool isAdmin = new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
-            status_logger.LogLine("Is Admin:" + isAdmin.ToString());
-            status_logger.LogLine("BaselineFiles trying to unzipped");
-            if (UnzipBaselineFiles(status_logger))
-                status_logger.LogLine("SUCCESS");
+            log_logger.LogLine("Is Admin:" + isAdmin.ToString());
+            log_logger.LogLine("BaselineFiles trying to unzipped");
+            if (UnzipBaselineFiles(log_logger))
+                log_logger.LogLine("SUCCESS");
             else
-                status_logger.LogLine("CHECK");
+                log_logger.LogLine("CHECK");
 
-            status_logger.LogLine(installer_logger.sep);
-            string installationversion = RetrieveVersion(status_logger);
-            installer_logger.WriteLine(CONFIGURATION_NAME + " Installer Version: " + installationversion);
-            installer_logger.WriteLine(installer_logger.sep);
+            log_logger.LogLine(status_logger.sep);
+            string installationversion = RetrieveVersion(log_logger);
+            status_logger.WriteLine(CONFIGURATION_NAME + " Installer Version: " + installationversion);
+            status_logger.WriteLine(status_logger.sep);
 
             //START - pre install
             string main_action = CONFIGURATION_NAME + " installer";
-            installer_logger.WriteLine(main_action + " started");
+            status_logger.WriteLine(main_action + " started");
 
             //CREATING DIRECTORY AND COPY FILES ACTION--------------------------------------
             string action = "Creating directories and copying files";
-            installer_logger.WriteLine(action);
+            status_logger.WriteLine(action);
             // Order matters: directories and files first, then environment settings, then
             // connections, each run through the same reflection runner.
-            InvokeMethods(typeof(Directories), status_logger);
-            installer_logger.WriteLine("");
-            installer_logger.WriteLine(installer_logger.sep);
+            InvokeMethods(typeof(Directories), log_logger);
+            status_logger.WriteLine("");
+            status_logger.WriteLine(status_logger.sep);
 
             //SET Env-Variables ACTION ---------------------------------------
             action = "Setting environment variables";
-            installer_logger.WriteLine(action);
-            InvokeMethods(typeof(Settings), status_logger);
-            installer_logger.WriteLine("");
-            installer_logger.WriteLine(installer_logger.sep);
+            status_logger.WriteLine(action);
+            InvokeMethods(typeof(Settings), log_logger);
+            status_logger.WriteLine("");
+            status_logger.WriteLine(status_logger.sep);
 
 
             //START CONNECTION with CAMERAS --------------------------------------
             action = "Starting " + CONFIGURATION_NAME + " connections";
-            installer_logger.WriteLine(action);
-            InvokeMethods(typeof(Connections), status_logger);
-            installer_logger.WriteLine("");
-            installer_logger.WriteLine(installer_logger.sep);
+            status_logger.WriteLine(action);
+            InvokeMethods(typeof(Connections), log_logger);
+            status_logger.WriteLine("");
+            status_logger.WriteLine(status_logger.sep);
 
 
-            installer_logger.WriteLine(CONFIGURATION_NAME + " rebooted");
-            installer_logger.WriteLine("Waiting for " + CONFIGURATION_NAME + " to turn back on");
+            status_logger.WriteLine(CONFIGURATION_NAME + " rebooted");
+            status_logger.WriteLine("Waiting for " + CONFIGURATION_NAME + " to turn back on");
 
             // 15 seconds of fixed waiting plus up to 10 pings give 25 progress units; the first
             // pass ends at 15/25 = 60%.
@@ -168,11 +166,11 @@ namespace MelreLia
             bool res = false;
             if (methodPing == null)
             {
-                status_logger.LogLine("Ping Cameras Not Found");
+                log_logger.LogLine("Ping Cameras Not Found");
             }
             else
             {
-                status_logger.LogLine("Ping Cameras Found");
+                log_logger.LogLine("Ping Cameras Found");
                 int count = 0;
                 // Stops at the first successful ping or after 10 attempts. "Back online" is
                 // printed only if a ping succeeded.
@@ -188,11 +186,11 @@ namespace MelreLia
                 DisplayProgressBar(totalSeconds + pingTotal, grandTotal);
             }
 
-            installer_logger.WriteLine("");
-            installer_logger.WriteLine(CONFIGURATION_NAME + (res ? " is back online" : " is not back online"));
+            status_logger.WriteLine("");
+            status_logger.WriteLine(CONFIGURATION_NAME + (res ? " is back online" : " is not back online"));
 
-            installer_logger.WriteLine(installer_logger.sep);
-            installer_logger.WriteLine(main_action + " finished");
+            status_logger.WriteLine(status_logger.sep);
+            status_logger.WriteLine(main_action + " finished");
             // Copies both logs into the support folder, overwriting the copies from any earlier
             // run. This throws if that folder was never created.
             File.Copy(status_file_src, Directories.GetSupportFolder() + "status.txt", true);
