@@ -178,36 +178,34 @@ namespace MelreLia
             bool rt = false;
             if (Directory.Exists(puttyLocation) && File.Exists(puttyFile))
             {
-                string putty = puttyFile;
-
                 Process p = new Process();
 
                 p.StartInfo = new ProcessStartInfo
                 {
                     FileName = "msiexec.exe",
                     //this works during an silent install
-                    Arguments = $"/quiet /i \"{putty}\" ",
+                    Arguments = $"/quiet /i \"{puttyFile}\" ",
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardError = true,
                     RedirectStandardOutput = true,
                 };
 
-                l.LogLine("msiexec.exe " + $"/passive /quiet /i \"{putty}\" ");
+                l.LogLine("msiexec.exe " + $"/passive /quiet /i \"{puttyFile}\" ");
 
                 p.Start();
                 // Read the output (or the error)
                 using (StreamReader output = p.StandardOutput)
                 {
-                    string Result = output.ReadToEnd();
+                    string outputText = output.ReadToEnd();
                     l.LogLine("output");
-                    l.LogLine(Result);
+                    l.LogLine(outputText);
                 }
                 using (StreamReader err = p.StandardError)
                 {
-                    string lResult = err.ReadToEnd();
+                    string errorText = err.ReadToEnd();
                     l.LogLine("error");
-                    l.LogLine(lResult);
+                    l.LogLine(errorText);
                 }
                 // Both pipes were already read to end, so the process has normally exited here;
                 // the timeout and Kill only apply if it still runs after closing its output.
@@ -401,7 +399,7 @@ namespace MelreLia
         [Order(0)]
         static bool SetupPowershellEnvironment()
         {
-            string c = "PowerShell.exe";
+            string command = "PowerShell.exe";
             string argument = "-Command \"Set-ExecutionPolicy RemoteSigned -Scope CurrentUser -Force\"";
             Process p = new Process();
 
@@ -409,14 +407,14 @@ namespace MelreLia
             // runs with this process's own rights; the policy is scoped to CurrentUser anyway.
             p.StartInfo = new ProcessStartInfo()
             {
-                FileName = c,
+                FileName = command,
                 Arguments = argument,
                 CreateNoWindow = true,
                 UseShellExecute = false,
                 Verb = "runas",
             };
 
-            l.LogLine(c + " " + argument);
+            l.LogLine(command + " " + argument);
             try
             {
                 p.Start();
