@@ -410,7 +410,7 @@ namespace MelreLia
 
             //if we copied new system_check.zip, unzip it
 
-            if (Directory.Exists(systemCheckFolder) && File.Exists(systemCheckFolder + "System_Check.zip"))
+            if (Directory.Exists(systemCheckFolder) && File.Exists(zipFile))
             {
                 if (!File.Exists(systemCheckFolder + "System_Check.ps1"))
                 {
@@ -696,7 +696,7 @@ namespace MelreLia
                 }
                 else
                 {
-                    l.LogLine(@camprocFolder + @" plus ""CamProc_a64_*.zip"" yield no results");
+                    l.LogLine(camprocFolder + @" plus ""CamProc_a64_*.zip"" yield no results");
                 }
             }
             else
